@@ -99,7 +99,6 @@ namespace UnityEngine
     public enum Space
     {
         World,
-        Self,
     }
 
     public static class Mathf
