@@ -136,7 +136,6 @@ public static class Scene
         audio.buttonClickFX = Clip("click");
         audio.heroWalkFX = Clip("footsteps");
         audio.heroReactFX = Clip("reaction");
-        audio.typeFX = Clip("typing");
 
         scene.SetActive(true);
         return scene;
