@@ -39,9 +39,9 @@ public class DecisionManager : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
 
-        // Runs even on a duplicate that is about to be destroyed.
         LoadNewDecision(); // 开始游戏
     }
 

@@ -89,6 +89,11 @@ public class JobTests : Play
         Assert.Equal(0, rect.anchoredPosition.x);
         Assert.Equal(150, Host.Find("Hero").transform.position.x);
         Assert.Equal(0, Ui.fadeImage.color.a);
+
+        // The scene loaded again leaves the kept DecisionManager's card on screen.
+        Scene.Load();
+        Host.Step();
+        Assert.Equal("Year 2", Ui.yearText.text);
     }
 
     [Fact]
