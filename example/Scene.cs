@@ -83,7 +83,7 @@ public static class Scene
         var animation = Make("AnimationManager", scene).AddComponent<AnimationManager>();
         animation.fadePanel = Picture("SceneFade", ui.gamePanel, null);
         animation.fadePanel.color = new Color(0, 0, 0, 1);
-        ui.endingPanel = Ui("EndingPanel", ui.gamePanel);
+        ui.endingPanel = Ui("EndingPanel", canvas);
         ui.endingPanelGroup = ui.endingPanel.AddComponent<CanvasGroup>();
         ui.endingImage = Picture("EndingImage", ui.endingPanel, null);
         ui.endingText = Add<TextMeshProUGUI>("EndingText", ui.endingPanel);

@@ -424,6 +424,7 @@ public class UIManager : MonoBehaviour
         startPanelGroup.interactable = true;
         startPanel.SetActive(true);
         gamePanel.SetActive(false);
+        endingPanel.SetActive(false);
 
         AudioManager.Instance.PlayMainMenuBGM();
 

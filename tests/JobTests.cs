@@ -199,6 +199,7 @@ public class JobTests : Play
         Host.Run(1.8f);
         Assert.True(Ui.startPanel.activeSelf);
         Assert.False(Ui.gamePanel.activeSelf);
+        Assert.False(Ui.endingPanel.activeSelf);
         Assert.True(Ui.endingImages[0].gameObject.activeSelf);
     }
 
