@@ -171,6 +171,7 @@ public class UIManager : MonoBehaviour
         //重开
         endingPanel_NewGameButton.onClick.AddListener(() =>
         {
+            endingPanelGroup.interactable = false;
             AudioManager.Instance.PlayFX(AudioManager.Instance.buttonClickFX);
             RestartGameCoroutine();
         });
@@ -314,6 +315,7 @@ public class UIManager : MonoBehaviour
         endingPanel.SetActive(true);
 
         endingPanelGroup.alpha = 1;
+        endingPanelGroup.interactable = true;
 
         endingImage.sprite = data.endingImage;
         endingText.text = data.endingText;
