@@ -57,10 +57,10 @@ public class AnimationManager : MonoBehaviour
 
     public System.Collections.IEnumerator StartDecisionCycle()
     {
-        // Fades in first and only then snaps the hero to the entry point, so the teleport stays
+        // Snaps the hero to the entry point first and only then fades in, so the teleport stays
         // hidden while the screen is still dark.
-        yield return StartCoroutine(Fade(1f, 0f, 0.7f));
         hero.position = leftEntryPoint.position;
+        yield return StartCoroutine(Fade(1f, 0f, 0.7f));
         // 读取新的问题后播放，卡片不可拖动，等待入场与淡入结束，再可拖动
         if (cardDragController != null)
             cardDragController.SetDraggable(false);
