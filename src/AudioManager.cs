@@ -100,12 +100,12 @@ public class AudioManager : MonoBehaviour
         BGMSource.Play();
 
         // 逐渐增加新BGM的音量
-        float endVolume = 0f;
-        while (endVolume < fadeDuration)
+        float elapsed = 0f;
+        while (elapsed < fadeDuration)
         {
-            BGMSource.volume = Mathf.Lerp(0f, 1f, endVolume / fadeDuration);
+            BGMSource.volume = Mathf.Lerp(0f, 1f, elapsed / fadeDuration);
             yield return null;
-            endVolume += Time.deltaTime;
+            elapsed += Time.deltaTime;
         }
         // Ends at full source volume; earlier volume on the source is not restored.
         BGMSource.volume = 1f;
