@@ -335,8 +335,8 @@ public class UIManager : MonoBehaviour
 
         while (elapsed < duration)
         {
-            float t = Mathf.Lerp(from, to, elapsed / duration);
-            fadeImage.color = new Color(color.r, color.g, color.b, t);
+            float alpha = Mathf.Lerp(from, to, elapsed / duration);
+            fadeImage.color = new Color(color.r, color.g, color.b, alpha);
             elapsed += Time.deltaTime;
             yield return null;
         }
@@ -626,5 +626,5 @@ public class UIManager : MonoBehaviour
             }
         }
     }
-        #endregion
-    }
+    #endregion
+}
