@@ -141,8 +141,7 @@ public class AttributeManager : MonoBehaviour
         if (attr.fillImage != null)
         {
             // Ratio for the fill bar, for example 50/100 = 0.5.
-            float value = (float)attr.currentValue / attr.maxValue;
-            attr.fillImage.fillAmount = value;
+            attr.fillImage.fillAmount = (float)attr.currentValue / attr.maxValue;
         }
         if (attr.valueText != null)
         {
